@@ -84,22 +84,29 @@ namespace Resto.Front.Api.PellaDex
 					)
 				);
 
+				// -- кнопка сканирования QR кода
+				subscriptions.Push(
+					operationService.AddButtonToOrderEditScreen("ВСЕМ ЕДА QR",
+						ScanQrCode, pellaDexPath
+					)
+				);
+
 				// -- кнопка настроек в меню плагинов
 				subscriptions.Push(
 					operationService.AddButtonToPluginsMenu("ВСЕМ ЕДА - Настройки", SettingsCallback)
 				);
 
                 // -- добавляем обработчик обработки сканирования штрихкодов
-                PluginContext.Notifications.OrderEditBarcodeScanned
+                subscriptions.Push(PluginContext.Notifications.OrderEditBarcodeScanned
 					.Subscribe(x => 
 						HandleBarcodeScannedEvent(
 							x.Item1, 
 							x.Item2, 
 							x.Item3, 
 							x.Item4)
-					);
+					));
 
-                PluginContext.Notifications.OrderEditCardSlided.Subscribe(x => HandleCardSlidedEvent(x.Item1, x.Item2, x.Item3));
+                subscriptions.Push(PluginContext.Notifications.OrderEditCardSlided.Subscribe(x => HandleCardSlidedEvent(x.Item1, x.Item2, x.Item3)));
 
                 var assembly = Assembly.GetAssembly(typeof(Plugin));
 

@@ -4,6 +4,7 @@ namespace Resto.Front.Api.PellaDex.Services.Abstract
 {
     /// <summary>
     /// Logging facade, so callers can log through log4net or through the plugin context log.
+    /// The client service writes full request and response bodies through Info.
     /// </summary>
     public interface ILogService
     {

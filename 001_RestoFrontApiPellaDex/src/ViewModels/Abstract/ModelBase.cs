@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace Resto.Front.Api.PellaDex.ViewModels.Abstract
 {
@@ -13,7 +14,7 @@ namespace Resto.Front.Api.PellaDex.ViewModels.Abstract
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public void RaisePropertyChanged(string propertyName)
+        public void RaisePropertyChanged([CallerMemberName] string propertyName = null)
         {
             this.OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
