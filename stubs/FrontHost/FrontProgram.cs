@@ -95,10 +95,14 @@ namespace FrontHost
                         _output.WriteLine($"[front] order {CurrentOrder.Number} opened");
                         break;
                     case "button":
-                        OrderEditButtons[argument]((CurrentOrder, this, this));
+                        if (!OrderEditButtons.TryGetValue(argument, out var button))
+                            goto default;
+                        button((CurrentOrder, this, this));
                         break;
                     case "menu":
-                        PluginsMenuButtons[argument]((this, null));
+                        if (!PluginsMenuButtons.TryGetValue(argument, out var menuButton))
+                            goto default;
+                        menuButton((this, null));
                         break;
                     case "scan":
                         _output.WriteLine($"[front] scan claimed: {BarcodeScanned.Raise((argument, CurrentOrder, this, this))}");
@@ -123,10 +127,6 @@ namespace FrontHost
                         _output.WriteLine($"[front] unknown command or caption: {line}");
                         break;
                 }
-            }
-            catch (KeyNotFoundException)
-            {
-                _output.WriteLine($"[front] unknown command or caption: {line}");
             }
             catch (Exception e)
             {
