@@ -62,8 +62,7 @@ namespace PromoService
                     body = reader.ReadToEnd();
                 var (status, reply) = Handle(request.HttpMethod, request.Url.AbsolutePath, request.Headers["Authorization"], body);
                 var json = JsonConvert.SerializeObject(reply);
-                lock (Requests)
-                    Requests.Add($"{request.HttpMethod} {request.Url.AbsolutePath} -> {status}");
+                Requests.Add($"{request.HttpMethod} {request.Url.AbsolutePath} -> {status}");
                 Console.WriteLine($"{request.HttpMethod} {request.Url.AbsolutePath} -> {status} {json}");
                 var bytes = Encoding.UTF8.GetBytes(json);
                 context.Response.StatusCode = status;
@@ -93,16 +92,15 @@ namespace PromoService
                     return Error(404, "Бронь не найдена");
                 if (reservation.State != "open")
                     return Error(409, $"Бронь {reservation.Id} уже {(reservation.State == "closed" ? "проведена" : "отменена")}");
-                if (change.Groups[2].Value == "cancel")
+                var close = change.Groups[2].Value == "close";
+                if (close)
                 {
-                    reservation.State = "cancelled";
-                    return (200, new { promoReserveId = reservation.Id, state = reservation.State });
+                    var request = JObject.Parse(body);
+                    reservation.Total = request.Value<decimal>("total");
+                    reservation.Number = request.Value<int>("number");
+                    reservation.Time = request.Value<DateTime>("time");
                 }
-                var request = JObject.Parse(body);
-                reservation.State = "closed";
-                reservation.Total = request.Value<decimal>("total");
-                reservation.Number = request.Value<int>("number");
-                reservation.Time = request.Value<DateTime>("time");
+                reservation.State = close ? "closed" : "cancelled";
                 return (200, new { promoReserveId = reservation.Id, state = reservation.State });
             }
             return Error(404, "Неизвестный запрос");
