@@ -185,11 +185,11 @@ namespace Resto.Front.Api.PellaDex
 		}
 
         /// <summary>
-        /// Only logs the track data; returning false leaves the event unclaimed by this plugin.
+        /// Only logs the swipe, never its track data; returning false leaves the event unclaimed by this plugin.
         /// </summary>
         private bool HandleCardSlidedEvent(CardInputDialogResult card, IOrder order, IOperationService os)
         {
-            PluginContext.Log.Info($"HandleCardSlidedEvent barcode - {card.Track1}/{card.Track2}/{card.Track3}/{card.FullCardTrack}");
+            PluginContext.Log.Info("HandleCardSlidedEvent");
             
             return false;
         }
@@ -406,6 +406,8 @@ namespace Resto.Front.Api.PellaDex
             {
                 if (disposing)
                 {
+                    AppDomain.CurrentDomain.UnhandledException -= CurrentDomainUnhandledException;
+
                     while (subscriptions.Any())
                     {
                         IDisposable disposable = subscriptions.Pop();

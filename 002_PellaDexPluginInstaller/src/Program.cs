@@ -43,6 +43,7 @@ namespace PellaDex.Plugin.Installer
                         using (FileStream fs = new FileStream(resourceFile, FileMode.Create, FileAccess.Write))
                         {
                             stream.CopyTo(fs);
+                            fs.Flush();
                             Console.WriteLine($"Установлен файл: {filename}({stream.Length}/{resourceInfo.Length})");
                         }
                     }

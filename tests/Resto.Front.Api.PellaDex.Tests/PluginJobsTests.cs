@@ -3,10 +3,16 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using FrontHost;
 using log4net;
+using log4net.Appender;
+using log4net.Config;
 using PromoService;
 using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.PellaDex.Configuration;
+using Resto.Front.Api.PellaDex.Services;
+using Resto.Front.Api.PellaDex.Services.Abstract;
 using Xunit;
 
 // PluginContext is static: one plugin at a time.
@@ -128,13 +134,18 @@ namespace Resto.Front.Api.PellaDex.Tests
         }
 
         [Fact]
-        public void SlidedCardIsLeftUnclaimed()
+        public void SlidedCardIsLeftUnclaimedAndItsTrackIsNotLogged()
         {
+            var log = new MemoryAppender();
+            BasicConfigurator.Configure(LogManager.GetRepository(typeof(PluginJobsTests).Assembly), log);
             var front = Start();
             front.Execute("card ;1234=5678?");
+            LogManager.GetRepository(typeof(PluginJobsTests).Assembly).ResetConfiguration();
 
             Assert.Equal("[front] card claimed: False", LastLine);
             Assert.Empty(_service.Requests);
+            Assert.DoesNotContain(log.GetEvents(), x => x.RenderedMessage.Contains("1234=5678"));
+            Assert.Contains(log.GetEvents(), x => x.RenderedMessage == "HandleCardSlidedEvent");
         }
 
         [Fact]
@@ -216,6 +227,18 @@ namespace Resto.Front.Api.PellaDex.Tests
             front.Execute("button ВСЕМ ЕДА");
 
             AssertDiscounted(front.CurrentOrder, "1");
+        }
+
+        [Fact]
+        public void JsonSettingsWithoutBindingsTakeNewOnes()
+        {
+            File.WriteAllText(JsonSettingsPath, $"{{ServiceUrl:'{_serviceUrl}'}}");
+            PluginContext.Log = LogManager.GetLogger(typeof(PluginJobsTests));
+            var settings = (IConfigService)Activator.CreateInstance(typeof(SettingsService), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { _directory }, null);
+            settings.DiscountBindings.Add(new DiscountBinding { Id = 1, ServiceDiscountKey = "minus-10", IikoDiscountKey = "Скидка 10%" });
+
+            Assert.True(settings.Save());
+            Assert.Contains("minus-10", File.ReadAllText(JsonSettingsPath));
         }
     }
 }

@@ -70,7 +70,8 @@ namespace Resto.Front.Api.PellaDex.Services
                 {
                     using (TextReader textReader = new StreamReader(filename))
                     {
-                        // Fields missing from the JSON stay null.
+                        // Fields missing from the JSON stay null, except the bindings, which stay an
+                        // empty list.
                         globalSettings = JsonConvert.DeserializeObject<PluginSettings>(textReader.ReadToEnd());
                         textReader.Close();
                     }
@@ -162,7 +163,7 @@ namespace Resto.Front.Api.PellaDex.Services
             /// make existing files lose their bindings.
             /// </summary>
             [JsonProperty(PropertyName = "IIKOServerAPIPass")]
-            public List<DiscountBinding> DiscountBindings { get; set; }
+            public List<DiscountBinding> DiscountBindings { get; set; } = new List<DiscountBinding>();
         }
     }
 }

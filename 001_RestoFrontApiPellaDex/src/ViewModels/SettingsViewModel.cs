@@ -103,7 +103,8 @@ namespace Resto.Front.Api.PellaDex.ViewModels
                         {Id = binding.Id, IikoDiscountKey = binding.IikoKey, ServiceDiscountKey = binding.ServiceKey});
                 }
 
-               _configService.Save();
+               if (!_configService.Save())
+                   MessageBox.Show("Не удалось сохранить настройки");
             }
             catch (Exception e)
             {
@@ -182,11 +183,10 @@ namespace Resto.Front.Api.PellaDex.ViewModels
                     }
                     else
                     {
-                        // A new row takes one more than the highest Id among the rows added so
-                        // far; for example, rows with Ids 1 and 4 give 5.
-                        model.Id = Bindings.Any()
-                            ? Bindings.Max(x => x.Id + 1)
-                            : 1;
+                        // A new row takes one more than the highest Id among the saved bindings
+                        // and the rows added so far; for example, Ids 1 and 4 give 5.
+                        model.Id = bindings.Select(x => x.Id).Concat(Bindings.Select(x => x.Id))
+                            .DefaultIfEmpty(0).Max() + 1;
                     }
 
                     Bindings.Add(model);
