@@ -137,10 +137,11 @@ namespace Resto.Front.Api.PellaDex.Tests
         public void SlidedCardIsLeftUnclaimedAndItsTrackIsNotLogged()
         {
             var log = new MemoryAppender();
-            BasicConfigurator.Configure(LogManager.GetRepository(typeof(PluginJobsTests).Assembly), log);
+            var repository = LogManager.GetRepository(typeof(PluginJobsTests).Assembly);
+            BasicConfigurator.Configure(repository, log);
             var front = Start();
             front.Execute("card ;1234=5678?");
-            LogManager.GetRepository(typeof(PluginJobsTests).Assembly).ResetConfiguration();
+            repository.ResetConfiguration();
 
             Assert.Equal("[front] card claimed: False", LastLine);
             Assert.Empty(_service.Requests);
