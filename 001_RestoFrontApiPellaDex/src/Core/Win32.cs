@@ -34,12 +34,11 @@ namespace Resto.Front.Api.PellaDex.Core
             // The process name is given without ".exe". If no process matches, the result is an
             // empty list.
             var processes = Process.GetProcessesByName(processName);
-            Process proc = null;
 
             EnumWindows(delegate (IntPtr hWnd, IntPtr lParam)
             {
                 GetWindowThreadProcessId(hWnd, out var processId);
-                proc = processes.FirstOrDefault(p => p.Id == processId);
+                var proc = processes.FirstOrDefault(p => p.Id == processId);
 
                 if (proc != null)
                 {

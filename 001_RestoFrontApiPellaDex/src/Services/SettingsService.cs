@@ -40,12 +40,8 @@ namespace Resto.Front.Api.PellaDex.Services
             // current directory.
             if (!string.IsNullOrEmpty(runningDir))
                 localDir = runningDir;
-            var filename1 = Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex", "Resto.Front.Api.PellaDex.dll");
-            if (File.Exists(filename1)) return (Path.Combine(new string[2]
-            {
-                Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex"),
-                "PellaDex.json"
-            }));
+            var pluginDllPath = Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex", "Resto.Front.Api.PellaDex.dll");
+            if (File.Exists(pluginDllPath)) return Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex", "PellaDex.json");
             return Path.Combine(localDir, "PellaDex.json");
         }
 
@@ -93,10 +89,10 @@ namespace Resto.Front.Api.PellaDex.Services
             var json = JsonConvert.SerializeObject(pluginSettings);
             try
             {
-                var globalSaveDirectoryPath = generateFileName();
-                PluginContext.Log.Info("Путь файла настроек - " + globalSaveDirectoryPath);
+                var filename = generateFileName();
+                PluginContext.Log.Info("Путь файла настроек - " + filename);
                 // StreamWriter replaces any existing contents of the file.
-                using (TextWriter textWriter = new StreamWriter(globalSaveDirectoryPath))
+                using (TextWriter textWriter = new StreamWriter(filename))
                 {
                     textWriter.Write(json);
                     textWriter.Flush();
