@@ -23,7 +23,7 @@ namespace Resto.Front.Api.PellaDex.Tests
     /// <summary>
     /// The plugin as FrontHost joins it, against PromoService on a free loopback port.
     /// </summary>
-    public sealed class PluginJobsTests : IDisposable
+    public sealed class PluginTests : IDisposable
     {
         private const string Binding = "<discount-binding id='1' service-discount-key='minus-10' iiko-discount-key='Скидка 10%' />";
         private const string Setup = "discount Скидка 10%;user 1234;order 500";
@@ -35,7 +35,7 @@ namespace Resto.Front.Api.PellaDex.Tests
         private readonly StringWriter _output = new StringWriter();
         private FrontProgram _front;
 
-        public PluginJobsTests()
+        public PluginTests()
         {
             Directory.CreateDirectory(_directory);
             File.Delete(JsonSettingsPath);
@@ -72,7 +72,7 @@ namespace Resto.Front.Api.PellaDex.Tests
         private FrontProgram StartFront(string answers = "", string setup = Setup)
         {
             _front = new FrontProgram(_directory, new StringReader(answers), _output);
-            _front.Start(LogManager.GetLogger(typeof(PluginJobsTests)));
+            _front.Start(LogManager.GetLogger(typeof(PluginTests)));
             foreach (var command in setup.Split(';'))
                 _front.Execute(command);
             return _front;
@@ -137,7 +137,7 @@ namespace Resto.Front.Api.PellaDex.Tests
         public void SlidedCardIsLeftUnclaimedAndItsTrackIsNotLogged()
         {
             var log = new MemoryAppender();
-            var repository = LogManager.GetRepository(typeof(PluginJobsTests).Assembly);
+            var repository = LogManager.GetRepository(typeof(PluginTests).Assembly);
             BasicConfigurator.Configure(repository, log);
             var front = Start();
             front.Execute("card ;1234=5678?");
@@ -234,7 +234,7 @@ namespace Resto.Front.Api.PellaDex.Tests
         public void JsonSettingsWithoutBindingsTakeNewOnes()
         {
             File.WriteAllText(JsonSettingsPath, $"{{ServiceUrl:'{_serviceUrl}'}}");
-            PluginContext.Log = LogManager.GetLogger(typeof(PluginJobsTests));
+            PluginContext.Log = LogManager.GetLogger(typeof(PluginTests));
             var settings = (IConfigService)Activator.CreateInstance(typeof(SettingsService), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { _directory }, null);
             settings.DiscountBindings.Add(new DiscountBinding { Id = 1, ServiceDiscountKey = "minus-10", IikoDiscountKey = "Скидка 10%" });
 
