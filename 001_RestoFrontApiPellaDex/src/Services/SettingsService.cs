@@ -40,8 +40,8 @@ namespace Resto.Front.Api.PellaDex.Services
             // current directory.
             if (!string.IsNullOrEmpty(runningDir))
                 localDir = runningDir;
-            var pluginDllPath = Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex", "Resto.Front.Api.PellaDex.dll");
-            if (File.Exists(pluginDllPath)) return Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex", "PellaDex.json");
+            var pluginDirectory = Path.Combine(localDir, "Plugins", "Resto.Front.Api.PellaDex");
+            if (File.Exists(Path.Combine(pluginDirectory, "Resto.Front.Api.PellaDex.dll"))) return Path.Combine(pluginDirectory, "PellaDex.json");
             return Path.Combine(localDir, "PellaDex.json");
         }
 
